@@ -134,7 +134,7 @@ public class HomeScreenController : MonoBehaviour {
 	}
 
 	public void closeOverlay(){
-		overlay.hide();
 		modal.hide();
+		overlay.hide();
 	}
 }

@@ -12,6 +12,7 @@ public class LoadingSceneController : MonoBehaviour
 {
 
     public float loadingTime;
+    public string pingUrl = "https://api.myjson.com/bins/382t2";
     private float stateTime;
     JsonData jsonData;
     public Text loadingMessage;
@@ -29,7 +30,7 @@ public class LoadingSceneController : MonoBehaviour
     {
 
         //check fonnection, load data
-        WWW www = new WWW("https://api.myjson.com/bins/382t2");
+        WWW www = new WWW(pingUrl);
         yield return www;
         if(www.error == null) {
             jsonData = JsonMapper.ToObject(www.data);

@@ -117,9 +117,14 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
     }
 
     void Awake(){
+        GameSystemControl.scene = "QuestScene";
         questProgressHandler = GameObject.Find("CurrentQuestProgression").GetComponent<ProgressController>();
         questTicketController = GameObject.Find("CurrentQuestProgression").GetComponent<QuestTicketController>();
         questProgressHandler.setBounds(0, 600, 60);
+    }
+
+    void OnDestroy(){
+        GameSystemControl.scene = string.Empty;
     }
 
 	void Start () {

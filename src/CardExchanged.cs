@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public interface CardExchanged : IEventSystemHandler {
+	void CardExchanged(GameObject cardPicked, GameObject cardReplaced, bool partOfArmy);
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public interface CardOutOfArmy : IEventSystemHandler {
+	void CardOutOfArmy(GameObject movedCard);
+}

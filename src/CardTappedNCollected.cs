@@ -1,0 +1,5 @@
+using UnityEngine.EventSystems;
+
+public interface CardTappedNCollected : IEventSystemHandler {
+	void CardTappedNCollected();
+}

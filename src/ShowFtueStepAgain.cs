@@ -1,0 +1,5 @@
+using UnityEngine.EventSystems;
+
+public interface ShowFtueStepAgain : IEventSystemHandler {
+	void ShowFtueStepAgain(int stepNumber);
+}
