@@ -38,8 +38,10 @@ namespace UnityEngine
         public static readonly List<string> labels = new List<string>();
         public static bool echo;
 
+        /// <summary>Destroys every object and clears the engine's state, as a fresh start of the player does.</summary>
         public static void Reset()
         {
+            foreach (GameObject go in objects.Where(o => o.transform.parent == null).ToList()) destroyNow(go);
             objects.Clear(); destroyQueue.Clear(); resources.Clear(); scenes.Clear(); routines.Clear();
             lock (log) log.Clear();
             exceptions.Clear(); labels.Clear(); nextKeys.Clear();
