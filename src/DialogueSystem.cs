@@ -182,14 +182,14 @@ public class DialogueSystem : MonoBehaviour {
      }
 
 	/// <summary>
-	/// Runs before nextDialoguePlay, while activeDialogue already points at the upcoming entry.
-	/// Portraits trade roles only when the two compared entries use different images, so
-	/// assignTextureToNarrator paints whichever is current.
+	/// Runs before nextDialoguePlay, while activeDialogue already points at the upcoming entry,
+	/// so the entry just shown is the one before it. Portraits trade roles only when the two
+	/// compared entries use different images, so assignTextureToNarrator paints whichever is current.
 	/// </summary>
 	private void swapNarrators() {
-		if (activeDialogue + 1 < allDialogues.Count) {
-			Dialogue current = allDialogues [activeDialogue];
-			Dialogue next = allDialogues [activeDialogue + 1];
+		if (activeDialogue < allDialogues.Count) {
+			Dialogue current = allDialogues [activeDialogue - 1];
+			Dialogue next = allDialogues [activeDialogue];
 
 			if (!current.narratorImage.Equals (next.narratorImage)) {
 				currentNarrator.GetComponent<Animator>().Play ("narratorExit", -1, 0f);
