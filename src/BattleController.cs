@@ -304,9 +304,8 @@ public class BattleController : MonoBehaviour
 			temp++;
 		}
 
-		// temp reaches at most Count, so this branch never runs. When every defender is dead
-		// defendingCol ends up equal to Count, one past the last index.
-		if (temp > tempDefendingTeam.Count) {
+		// When every defender is dead temp reaches Count, so it is clamped to the last index.
+		if (temp >= tempDefendingTeam.Count) {
 			Debug.Log ("Changing the value");
 			temp = tempDefendingTeam.Count - 1;
 		}

@@ -220,9 +220,9 @@ public class DeckController : MonoBehaviour, IEventSystemHandler, CardExchangedW
 
         ftueControl.hideLayer();
 
-        // Reopening reloads both lists from the player object. Only army 1 is loaded here.
+        // Reopening reloads both lists from the player object. Only the open tab's army is loaded here.
         cardInventoryList = GameSystemControl.playerObject.cardInventoryList.Split('|');
-        activeTeamList = GameSystemControl.playerObject.getArmy(1).Split('|');
+        activeTeamList = GameSystemControl.playerObject.getArmy(activeArmyTabNum).Split('|');
 
         Debug.Log("Opening Deck Count of card is inventory is " + cardInventoryList.Length + " and in army is " + activeTeamList.Length);
 
