@@ -9,14 +9,20 @@ public class DeckTests : GameTest
     IntructionController ic;
     GameSystemControl.PlayerData p;
 
-    // Lobby: the camera, the instruction overlay and the deck layer with its tutorial layer; card, pack and star prefabs.
+    // Lobby: the camera, the instruction overlay and the deck layer.
     void build()
     {
-        EngineHost.RegisterResource("Prefabs/Star", EngineHost.BuildAsset(() => add("Star", null)));
-        add("Camera", null, typeof(GameController));
+        GameController gc = add("Camera", null, typeof(GameController)).GetComponent<GameController>();
         GameObject ins = add("Instruction", null);
         foreach (string n in new[] { "EmptySlot", "Darken", "Arjun" }) add(n, ins);
         ic = ins.AddComponent<IntructionController>();
+        deck = buildDeck(gc);
+    }
+
+    /// <summary>The deck layer with its tutorial layer; card, pack and star prefabs.</summary>
+    internal static DeckController buildDeck(GameController gc)
+    {
+        EngineHost.RegisterResource("Prefabs/Star", EngineHost.BuildAsset(() => add("Star", null)));
         GameObject d = add("DeckInventory", null);
         add("CardsCarousel", d);
         GameObject m = add("MovementButton", d);
@@ -32,10 +38,10 @@ public class DeckTests : GameTest
         GameObject f = add("FtueLayerDeck", d);
         add("Content", add("SpeechBox", f), typeof(Text), typeof(TextTypeController));
         foreach (string n in new[] { "DragDeckFtue1", "DragDeckFtue2", "BackButton" }) add(n, f);
-        deck = d.AddComponent<DeckController>();
+        DeckController deck = d.AddComponent<DeckController>();
         d.AddComponent<FtueDeckController>();
         deck.activeTabTexture = new Texture();
-        deck.gameController = GameObject.Find("Camera").GetComponent<GameController>();
+        deck.gameController = gc;
         deck.cardPrefab = EngineHost.BuildAsset(() =>
         {
             GameObject c = add("Card", null, typeof(DragHandler));
@@ -55,6 +61,7 @@ public class DeckTests : GameTest
             for (int i = 1; i <= 6; i++) add("SlotCard", add("CardSlot" + i, pack));
             return pack;
         });
+        return deck;
     }
 
     void start(string army, string inventory)

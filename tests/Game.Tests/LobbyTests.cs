@@ -28,13 +28,7 @@ public class LobbyTests : GameTest
         mb.IconNormal = mb.ButtonNormal = menu.GetComponent<ButtonController>().normal = new Texture { name = "normal" };
         mb.IconPressed = mb.ButtonPressed = menu.GetComponent<ButtonController>().pressed = new Texture { name = "pressed" };
 
-        GameObject deck = add("DeckInventory", null);
-        add("CardsCarousel", deck);
-        GameObject move = add("MovementButton", deck);
-        add("NextInList", move); add("PreviousInList", move);
-        foreach (string n in new[] { "FocusParent", "UnlockMessage", "CardDetailLayer" }) add(n, deck);
-        foreach (string n in new[] { "TotalArmyManaCost", "TotalArmyHp", "TotalArmyAttack" }) add(n, deck, typeof(Text));
-        deck.AddComponent<DeckController>();
+        DeckTests.buildDeck(gc);
 
         OverlayController overlay = add("Overlay", null, typeof(OverlayController)).GetComponent<OverlayController>();
         overlay.gameObject.SetActive(false);
@@ -103,8 +97,9 @@ public class LobbyTests : GameTest
         Assert.Equal(LobbyButtonController.ACTIVE, button("Deck").state);
         button("Deck").onPointerIn();
         Assert.NotNull(GameObject.Find("ButtonDeck/Highlight"));
-        Record.Exception(find<HomeScreenController>("MainBackground").deckButtonClick);
-        Assert.NotNull(GameObject.Find("DeckInventory"));
+        find<HomeScreenController>("MainBackground").deckButtonClick();
+        Assert.NotNull(GameObject.Find("DeckInventory/ArmyCards/Slot1/panda4star1"));
+        noExceptions();
     }
 
     [Fact]
