@@ -121,7 +121,7 @@ public class BossController : MonoBehaviour {
 		} else {
 			//SKIPPING THE ANIMATION 
 			hp-=value;
-			if (hp < 0) {
+			if (hp <= 0) {
 				hp = 0;
 				alive = false;
 			}

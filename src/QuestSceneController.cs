@@ -152,7 +152,6 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 		allCardsFound = new List<string>();
 		question1 = nonFunctionalUI.transform.Find("CardsDiscovered/questionMark1").gameObject;
 		question2 = nonFunctionalUI.transform.Find("CardsDiscovered/questionMark2").gameObject;
-		cardDiscoveryLayer.SetActive(false);
 		cameraTransform = Camera.main.transform;
 		SingletonObject.loadingMusicMute();
 
@@ -805,7 +804,6 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
                         if (!GameSystemControl.playerObject.pushCardToArmy(splitOutcome[1])) {
                             GameSystemControl.playerObject.addCardToInventory(splitOutcome[1]);
                         }
-                        GameSystemControl.playerObject.foundCards++;
                     }
 					else if (splitOutcome[0].Equals("mana")){
 						EventDelegate callBack = manaDiscovery;
