@@ -1,0 +1,49 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class AnalyticsTests : GameTest
+{
+    static int logged(string start) { return EngineHost.log.Count(l => l.StartsWith(start)); }
+    string sent(int post) { return string.Join(" ", server.posts[post].Split('|').Skip(1).Select(r => r.Split(',')[2])); }
+
+    static void flush(Action during = null)
+    {
+        int started = logged("Flushing"), done = logged("Response from") + logged("WWW Error");
+        stepUntil(() => logged("Flushing") > started);
+        during?.Invoke();
+        stepUntil(() => logged("Response from") + logged("WWW Error") > done, 0f, 1000);
+    }
+
+    [Fact]
+    public void AnEventReachesTheServerWithInstallAndLoadOnce()
+    {
+        startGame();
+        find<GameController>("Camera").pushEvent("openedMap");
+        StatsClientUnity.Instance.loadEvent();
+        flush();
+        Assert.StartsWith("c=" + StatsClientUnity.USER_ID + ",Editor|kalyug,1,install,,,1.0," + StatsClientUnity.SESSION_ID + ",", server.posts.Single());
+        Assert.Equal("install load openedMap", sent(0));
+        noExceptions();
+    }
+
+    /// A failed post keeps its counters; counters queued during a post are kept; a field with "|" is dropped.
+    [Fact]
+    public void FailedPostsAndCountersQueuedMidPostAreSentLater()
+    {
+        startGame();
+        StatsClientUnity stats = StatsClientUnity.Instance;
+        GameController game = find<GameController>("Camera");
+        stats.devStatsServerURL = "http://127.0.0.1:" + freePort();
+        game.pushEvent("first");
+        flush();
+        Assert.Empty(server.posts);
+        stats.devStatsServerURL = server.url;
+        flush(() => { game.pushEvent("second"); game.clickEvent("a|b"); });
+        flush();
+        Assert.Equal(2, server.posts.Count);
+        Assert.Equal(("install load first", "second"), (sent(0), sent(1)));
+        noExceptions();
+    }
+}
