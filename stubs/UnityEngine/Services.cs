@@ -146,7 +146,6 @@ namespace UnityEngine
 
         public bool isDone { get { return request.IsCompleted; } }
         public string error { get { request.Wait(); return failure; } }
-        public byte[] bytes { get { return request.Result; } }
         public string text { get { return System.Text.Encoding.UTF8.GetString(request.Result); } }
         public string data { get { return text; } }
     }
