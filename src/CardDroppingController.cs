@@ -63,6 +63,7 @@ public class CardDroppingController : MonoBehaviour {
 			mainImage.texture = image;
 			transform.Find ("CardSpace/Cardv2/Name").GetComponent<Text> ().text = cardInfo.friendlyName;
 
+			foreach (Transform oldStar in starsParent) Destroy(oldStar.gameObject);
 			for (int i = cardInfo.stars; i > 0; i--) {
 				GameObject star = Instantiate(starPrefab, starPrefab.transform.position, Quaternion.identity) as GameObject;
 				star.transform.SetParent(starsParent, false);

@@ -122,8 +122,8 @@ public class DeckController : MonoBehaviour, IEventSystemHandler, CardExchangedW
         string activeTeam = GameSystemControl.playerObject.getArmy(1);
         string cardInventory = GameSystemControl.playerObject.cardInventoryList;
 
-        cardInventoryList = cardInventory.Split('|');
-        activeTeamList = activeTeam.Split('|');
+        cardInventoryList = cardInventory.Split(new char[] {'|'}, System.StringSplitOptions.RemoveEmptyEntries);
+        activeTeamList = activeTeam.Split(new char[] {'|'}, System.StringSplitOptions.RemoveEmptyEntries);
 
     }
 
@@ -221,8 +221,8 @@ public class DeckController : MonoBehaviour, IEventSystemHandler, CardExchangedW
         ftueControl.hideLayer();
 
         // Reopening reloads both lists from the player object. Only the open tab's army is loaded here.
-        cardInventoryList = GameSystemControl.playerObject.cardInventoryList.Split('|');
-        activeTeamList = GameSystemControl.playerObject.getArmy(activeArmyTabNum).Split('|');
+        cardInventoryList = GameSystemControl.playerObject.cardInventoryList.Split(new char[] {'|'}, System.StringSplitOptions.RemoveEmptyEntries);
+        activeTeamList = GameSystemControl.playerObject.getArmy(activeArmyTabNum).Split(new char[] {'|'}, System.StringSplitOptions.RemoveEmptyEntries);
 
         Debug.Log("Opening Deck Count of card is inventory is " + cardInventoryList.Length + " and in army is " + activeTeamList.Length);
 
@@ -505,7 +505,7 @@ public class DeckController : MonoBehaviour, IEventSystemHandler, CardExchangedW
                 // Save before replacing activeTeamList and before changing activeArmyTabNum, so
                 // the edits go to the army being left rather than the one being opened.
                 saveArmy();
-                activeTeamList = GameSystemControl.playerObject.getArmy(team).Split('|');
+                activeTeamList = GameSystemControl.playerObject.getArmy(team).Split(new char[] {'|'}, System.StringSplitOptions.RemoveEmptyEntries);
                 activeArmyTabNum = team;
                 // The inventory does not change when switching armies, so only the army slots are
                 // rebuilt.

@@ -77,7 +77,7 @@ public class LoadingSceneController : MonoBehaviour
                 Application.LoadLevel(4);
         }
         else if(!internetConnectionProblem){
-            int temp = (int) Mathf.Round(speedOfLoading * stateTime);
+            int temp = LOADER_MIN_LENGTH + (int) Mathf.Round(speedOfLoading * stateTime);
             if(temp > LOADER_MAX_LENGTH) {
                 temp = LOADER_MAX_LENGTH;
             }

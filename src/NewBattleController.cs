@@ -135,6 +135,7 @@ public class NewBattleController : MonoBehaviour {
         }else{
             shortBattleLayer.SetActive(true);
             if(hideSkipButton) shortBattleLayer.transform.Find("DeckButton").gameObject.SetActive(false);
+            shortBattleLayer.transform.Find("DeckButton").GetComponent<Button>().onClick.AddListener(() => {openDeck();});
         }
     } 
 
@@ -383,7 +384,6 @@ public class NewBattleController : MonoBehaviour {
         }else{
             this.setTextureAndValuesCompareLayer(shortBattleLayer);
             fillTeamSides();
-            shortBattleLayer.transform.Find("DeckButton").GetComponent<Button>().onClick.AddListener(() => {openDeck();});
             battleResolveLayer.transform.Find("Defeat/CardPlayer").GetComponent<RawImage>().texture = (Texture)Resources.Load("soldiers/ei_big_" + playerPanels[0].leaderImage);
             battleResolveLayer.transform.Find("Victory/CardPlayer").GetComponent<RawImage>().texture = (Texture)Resources.Load("soldiers/ei_big_" + playerPanels[0].leaderImage);
         }
@@ -651,6 +651,7 @@ public class NewBattleController : MonoBehaviour {
     }
 
     public void reportOk(){
+        this.cleanTeamRecords(true);
         GameSystemControl.showUserProfile();
 		GameSystemControl.playerMoveNextQuest();
 		Application.LoadLevel(1);

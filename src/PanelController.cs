@@ -86,6 +86,9 @@ public class PanelController : MonoBehaviour
 	{
 		cards = army;
 		soldiersImages.Clear();
+		hp = 0;
+		atk = 0;
+		foreach (Transform oldCard in transform.Find("Cards")) Destroy(oldCard.gameObject);
 		assignTexturesAndSetValues();
 		// Captured after summing so fill ratios are relative to the starting total; an army with
 		// no known cards leaves this at zero and the fill divisions divide by it.
@@ -173,8 +176,6 @@ public class PanelController : MonoBehaviour
 		{
 			if (GameSystemControl.allCards.TryGetValue(id, out thisCard))
 			{
-				// hp and atk are added to, never reset, so calling init twice accumulates the
-				// previous army's totals.
 				hp = hp + thisCard.tiers[0].hp;
 				atk = atk + thisCard.tiers[0].atk;
 

@@ -918,6 +918,7 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 	/// </summary>
 	private IEnumerator runQueue(){
 		Debug.Log("RUNNING QUEUE");
+		liveCall = true;
 		//pendingCalls is declared private var.
 		while(pendingCalls.Count > 0 && !pausePendingCall){
 			Debug.Log("PENDING CALL COUNT:" + pendingCalls.Count);

@@ -91,7 +91,7 @@ public class StatsClientUnity:MonoBehaviour{
 		if(countTime){
 			stateTime = stateTime + Time.deltaTime;
 			// Timing only starts once init sets countTime, so nothing is sent before init.
-			if(stateTime > flushInterval){
+			if(stateTime > flushInterval && !activeHttpCall){
 				stateTime = 0f;
 				StartCoroutine(flushCounter());
 			}	

@@ -17,7 +17,6 @@ namespace UnityEngine
             public object waitingFor;
             public float resumeAt;
             public int frame;
-            public Coroutine handle = new Coroutine();
         }
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
@@ -68,6 +67,8 @@ namespace UnityEngine
             foreach (GameObject go in objects.Skip(first).ToList())
                 if (go.activeInHierarchy)
                     foreach (Component c in go.components.ToList()) awake(c);
+            // An object destroyed during Awake (a singleton's second copy) is gone before the next frame's Starts.
+            destroyPending();
         }
 
         /// <summary>Builds an object that lives outside the scene, as a prefab or other asset does.</summary>
@@ -111,9 +112,14 @@ namespace UnityEngine
                 if (b.started && b.isActiveAndEnabled && !b.destroyed) send(b, "OnGUI");
 
             foreach (Routine r in routines.Where(r => r.waitingFor is WaitForEndOfFrame).ToList()) advance(r);
+            destroyPending();
+            if (requestedLevel >= 0) loadLevel();
+        }
+
+        static void destroyPending()
+        {
             foreach (Object o in destroyQueue.ToList()) destroyNow(o);
             destroyQueue.Clear();
-            if (requestedLevel >= 0) loadLevel();
         }
 
         static IEnumerable<MonoBehaviour> live()
@@ -177,13 +183,12 @@ namespace UnityEngine
             if (!owner.gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
-                r.handle.done = true;
-                return r.handle;
+                return new Coroutine();
             }
             r.stack.Push(routine);
             routines.Add(r);
             advance(r);
-            return r.handle;
+            return new Coroutine();
         }
 
         static bool ready(Routine r)
@@ -192,7 +197,6 @@ namespace UnityEngine
             {
                 case WaitForSeconds _: return Time.time >= r.resumeAt;
                 case WWW www: return www.isDone;
-                case Coroutine c: return c.done;
                 case WaitForEndOfFrame _: return false;
                 default: return true;
             }
@@ -213,7 +217,6 @@ namespace UnityEngine
                     r.stack.Pop();
                     if (r.stack.Count == 0)
                     {
-                        r.handle.done = true;
                         routines.Remove(r);
                         return;
                     }

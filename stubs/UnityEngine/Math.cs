@@ -34,7 +34,6 @@ namespace UnityEngine
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-        public static Vector3 operator *(float d, Vector3 a) { return a * d; }
         public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
     }
 
@@ -106,7 +105,6 @@ namespace UnityEngine
         public static int RoundToInt(float f) { return (int)Math.Round(f); }
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static int Min(int a, int b) { return Math.Min(a, b); }
-        public static float Min(float a, float b) { return Math.Min(a, b); }
         public static float Clamp01(float t) { return t < 0 ? 0 : t > 1 ? 1 : t; }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
     }

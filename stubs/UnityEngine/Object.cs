@@ -22,7 +22,6 @@ namespace UnityEngine
         public override int GetHashCode() { return base.GetHashCode(); }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-        public static Object Instantiate(Object original) { return EngineHost.clone(original, null, null); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return EngineHost.clone(original, position, rotation); }
         public static T Instantiate<T>(T original) where T : Object { return (T)EngineHost.clone(original, null, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)EngineHost.clone(original, position, rotation); }
@@ -49,7 +48,6 @@ namespace UnityEngine
         internal bool keepOnLoad;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -128,7 +126,6 @@ namespace UnityEngine
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
     }
 
     public class Behaviour : Component
@@ -153,7 +150,7 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
         public Quaternion rotation = Quaternion.identity;
 
-        public Transform parent { get { return parentValue; } set { SetParent(value); } }
+        public Transform parent { get { return parentValue; } }
         public Transform root { get { return parentValue == null ? this : parentValue.root; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
@@ -165,7 +162,6 @@ namespace UnityEngine
             set { localPosition = parentValue == null ? value : value - parentValue.position; }
         }
 
-        public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
             Vector3 world = position;
@@ -202,7 +198,7 @@ namespace UnityEngine
     }
 
     public class YieldInstruction { }
-    public sealed class Coroutine : YieldInstruction { internal bool done; }
+    public sealed class Coroutine : YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal float seconds;

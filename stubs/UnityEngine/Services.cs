@@ -28,9 +28,9 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
     }
 
-    public enum KeyCode { None, Escape, Space, Return }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum RuntimePlatform { WindowsEditor, OSXEditor, LinuxEditor, Android, IPhonePlayer }
+    public enum KeyCode { Escape }
+    public enum TouchPhase { Began, Moved }
+    public enum RuntimePlatform { LinuxEditor, Android, IPhonePlayer }
 
     public struct Touch
     {
@@ -106,7 +106,6 @@ namespace UnityEngine
     {
         internal static System.Random generator = new System.Random();
         public static int Range(int min, int max) { return max <= min ? min : generator.Next(min, max); }
-        public static float Range(float min, float max) { return min + (float)generator.NextDouble() * (max - min); }
     }
 
     public class WWW
@@ -195,8 +194,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public readonly Dictionary<string, Vector2> textureOffsets = new Dictionary<string, Vector2>();
-        public void SetTextureOffset(string propertyName, Vector2 offset) { textureOffsets[propertyName] = offset; }
+        public void SetTextureOffset(string propertyName, Vector2 offset) { }
     }
 
     public class Renderer : Component
@@ -217,13 +215,11 @@ namespace UnityEngine
         public AudioClip clip;
         public bool mute;
         public bool isPlaying { get; private set; }
-        public readonly List<AudioClip> oneShots = new List<AudioClip>();
-        public void PlayOneShot(AudioClip clip, float volumeScale) { oneShots.Add(clip); }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft }
 
     public class GUIStyleState { public Color textColor; }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -45,5 +47,18 @@ public class AnalyticsTests : GameTest
         Assert.Equal(2, server.posts.Count);
         Assert.Equal(("install load first", "second"), (sent(0), sent(1)));
         noExceptions();
+    }
+
+    [Fact]
+    public void NoFlushStartsWhileAPostIsOut()
+    {
+        TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        startGame();
+        StatsClientUnity.Instance.devStatsServerURL = "http://" + silent.LocalEndpoint;
+        stepUntil(() => logged("Flushing") == 1);
+        step(5, 3f);
+        Assert.Equal(1, logged("Flushing"));
+        silent.Stop();
     }
 }

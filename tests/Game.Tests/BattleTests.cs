@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -21,6 +22,11 @@ public class BattleTests : QuestTest
         Assert.Equal("100", text("StatsLayer/BackgroundSumsEnemy/Hp"));
         Assert.Equal("Grey Wolf", text("EnemyName"));
         Assert.False(on("ArmyLayer/PanelTopMiddle") || on("ArmyLayer/Boss"));
+        b.openDeck();
+        quest.deckController.close();
+        step();
+        Transform panel = b.transform.Find("ArmyLayer/PanelBottomLeft");
+        Assert.Equal(("HP: 120", "120", 1), (panel.Find("HpPanel/Value").GetComponent<Text>().text, text("StatsLayer/BackgroundSumsPlayer/Hp"), panel.Find("Cards").childCount));
         b.startBattle();
         stepUntil(() => on("BattleRewardLayer"), 0.1f, 400);
         Assert.Equal("50", text("GoldIcon/Value"));
@@ -59,6 +65,8 @@ public class BattleTests : QuestTest
         Assert.Equal("HP: 380", text("PanelBottomLeft/HpPanel/Value"));
         Assert.Equal(958, p.getGold());
         Assert.Equal("tiger3star1", p.cardInventoryList);
+        b.reportOk();
+        Assert.Equal((0, 0, 0, 0), (NewBattleController.teamASumHp, NewBattleController.teamASumAtk, NewBattleController.teamBSumHp, NewBattleController.teamBSumAtk));
         noExceptions();
     }
 
@@ -69,6 +77,12 @@ public class BattleTests : QuestTest
         startQuest(NewBattleController.BATTLE_SHORT);
         NewBattleController b = begin();
         Assert.False(on("StatsLayer") || on("StatsLayerShortBattle/EnemySide"));
+        for (int i = 0; i < 2; i++)
+        {
+            find<Button>("StatsLayerShortBattle/DeckButton").onClick.Invoke();
+            quest.deckController.close();
+        }
+        Assert.Equal(2, EngineHost.log.Count(l => l.EndsWith(": openedDeck")));
         b.startBattle();
         stepUntil(() => on("BattleResolveResultLayer"));
         Assert.False(on("BattleResolveResultLayer/Victory"));
@@ -80,7 +94,7 @@ public class BattleTests : QuestTest
         step();
         quest.retryBattle();
         begin(false).retreatBattle();
-        step(2);
+        stepUntil(() => battle() == null);
         Assert.True(battle() == null && on("BattleButtonAfterDefeat") && on("NonFunctionUI"));
         Assert.Equal(6, p.currentQuestEventsComplete);
         Assert.False(on("CompletionQuestLayer"));

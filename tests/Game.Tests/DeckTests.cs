@@ -119,6 +119,25 @@ public class DeckTests : GameTest
         noExceptions();
     }
 
+    /// An empty army fills and swaps, then an out-and-back drag with an empty inventory leaves it empty.
+    [Fact]
+    public void AnEmptyArmyOrInventoryDuplicatesNoCard()
+    {
+        start("", "fox2star1|wolf2star1");
+        deck.open();
+        drag(packCard(1), slot(1));
+        drag(packCard(1), slot(2));
+        drag(armyCard(1), slot(2));
+        deck.close();
+        Assert.Equal("wolf2star1|fox2star1 ", p.army1 + " " + p.cardInventoryList);
+        deck.open();
+        drag(armyCard(2), null);
+        drag(packCard(1), slot(2));
+        deck.close();
+        Assert.Equal("wolf2star1|fox2star1 ", p.army1 + " " + p.cardInventoryList);
+        noExceptions();
+    }
+
     [Fact]
     public void DeckTutorialTakesOneCardOutAndOneIn()
     {

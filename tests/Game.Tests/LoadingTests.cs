@@ -19,8 +19,9 @@ public class LoadingTests : GameTest
         step(10);
         Assert.InRange(first, 195, 1052);
         Assert.True(filler() > first && filler() <= 1052);
+        RectTransform bar = find<RectTransform>("LoadingLayer/BaseLoadingProgress/Filler");
         stepUntil(() => Application.loadedLevel != 0);
-        Assert.Equal(4, Application.loadedLevel);
+        Assert.Equal((4, 1052f), (Application.loadedLevel, bar.sizeDelta.x));
         noExceptions();
     }
 
@@ -53,6 +54,9 @@ public class LoadingTests : GameTest
         find<LoadingSceneController>("LoadingLayer").reconnectInternet();
         stepUntil(() => text("LoadingLayer/Message") == "Problem ");
         Assert.Equal(problem, text("Modal/ModalMessage"));
+        GameSystemControl.playerObject.changeStamina(4, false);
+        GameSystemControl.updateProfileProgress();
+        Assert.Equal("61/65", text("ProgressStamina/Value"));
         server.pingDocument = "{\"activeMetas\":[{\"pingtester\":1}]}";
         PlayerPrefs.SetInt("PLAYER_VISIT", 1);
         find<LoadingSceneController>("LoadingLayer").reconnectInternet();

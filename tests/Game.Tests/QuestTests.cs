@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -89,7 +90,7 @@ public abstract class QuestTest : GameTest
             drop.AddComponent<CardDroppingController>().starPrefab = star;
             GameObject d = mk(q, "Dialogue");
             mk(d, "Narrator1", A, R); mk(d, "Narrator2", A, R); mk(d, "Narration", T); mk(d, "DialogueContentWrapper/NarratorName", T); mk(d, "Next");
-            mk(null, "DeckInventory");
+            DeckController deck = DeckTests.buildDeck(cam.GetComponent<GameController>());
             mk(null, "CameraReference").tag = "CameraReference";
             mk(null, "Bush", typeof(BushController)).transform.position = new Vector3(0, 0, 14);
             GameObject modal = mk(null, "Modal");
@@ -102,6 +103,7 @@ public abstract class QuestTest : GameTest
             quest.narrationSystem = d.AddComponent<DialogueSystem>();
             quest.battleLayerPrefab = prefab;
             quest.starPrefab = star;
+            quest.deckController = deck;
         });
     }
 
@@ -205,6 +207,23 @@ public class QuestTests : QuestTest
         step(2);
         Assert.True(on("CompletionQuestLayer"));
         Assert.Equal("c1area2", p.currentQuest);
+        noExceptions();
+    }
+
+    [Fact]
+    public void ATapWhileTheQueueRunsStartsNoSecondQueue()
+    {
+        player("c1area2", 3, 2);
+        startQuest();
+        quest.onClickQuest(false);
+        stepUntil(() => on("CardDropping"));
+        find<CardDroppingController>("CardDropping").exitCardToReward();
+        Func<int> queues = () => EngineHost.log.Count(l => l == "RUNNING QUEUE");
+        int before = queues();
+        stepUntil(() => queues() > before);
+        quest.onClickQuest(false);
+        step(20);
+        Assert.Equal(before + 1, queues());
         noExceptions();
     }
 

@@ -42,6 +42,8 @@ public class SummonTests : GameTest
         SummonController summon = open();
         summon.championSummon();
         summon.championSummon();
+        step();
+        Assert.Equal(GameSystemControl.allCards[player.cardInventoryList.Split('|')[1]].stars, find<Transform>("Cardv2/Stars").childCount);
         Assert.Equal(0, player.getGold());
         Assert.Equal("panda4star1|owl2star1|fox2star1|wolf2star1", player.army1);
         Assert.Equal(2, player.cardInventoryList.Split('|').Count(GameSystemControl.allSummonStats.ContainsKey));
