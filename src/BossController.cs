@@ -206,6 +206,9 @@ public class BossController : MonoBehaviour {
 		yield return new WaitForSeconds (HP_REDUCTION_TIME);
 
 		while (elapsedTime < HP_REDUCTION_TIME) {
+			// Time is advanced first, so the last frame's t reaches 1 and hp lands on the target.
+			elapsedTime += Time.deltaTime;
+
 			// Each frame lerps from the current hp, not the starting value, so the drain eases
 			// out. For example, hp 100, target 40, t 0.5 gives 70. The floor rounds down.
 			hp =Mathf.FloorToInt( Mathf.Lerp (hp, targetHp, elapsedTime / HP_REDUCTION_TIME));
@@ -213,8 +216,6 @@ public class BossController : MonoBehaviour {
 			hpValue.text = "HP: " + hp;
 
 			hpFiller.fillAmount = (float)hp / initialHp;
-
-			elapsedTime += Time.deltaTime;
 
 
 			yield return new WaitForEndOfFrame ();

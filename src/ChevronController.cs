@@ -13,9 +13,9 @@ public class ChevronController : MonoBehaviour {
 	
 	void Update () {
 
-		// Translates by sin each frame rather than setting an offset, so it moves up to 1 unit per
-		// frame. At 6 rad/s, one cycle is about 1.05 seconds.
-		transform.Translate(new Vector2(0f, Mathf.Sin(Time.time * speed)));
+		// Translates by the frame's share of the swing rather than setting an offset, so it bobs
+		// over 2 * amount units whatever the frame rate. At 6 rad/s, one cycle is about 1.05 seconds.
+		transform.Translate(new Vector2(0f, Mathf.Sin(Time.time * speed) * speed * amount * Time.deltaTime));
 	}
 
 }

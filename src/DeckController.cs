@@ -336,20 +336,20 @@ public class DeckController : MonoBehaviour, IEventSystemHandler, CardExchangedW
     public void NewCardFound(string cardName)
     {
         Debug.Log("Discovered new card: " + cardName + " Card inventory list: " + cardInventoryList);
-        if (cardInventoryList != null)
-        {
-            cardInventoryList = ResizeStringArray(cardInventoryList, cardInventoryList.Length + 1);
-        }
-        else
-        {
-            cardInventoryList = new string[1];
-        }
-        Debug.Log("Resized the array.");
 
         //Try to add to player army
         if (!GameSystemControl.playerObject.pushCardToArmy(cardName))
         {
-            // The new id is written to the inventory only when the army did not take the card.
+            // The inventory grows, and takes the new id, only when the army did not take the card.
+            if (cardInventoryList != null)
+            {
+                cardInventoryList = ResizeStringArray(cardInventoryList, cardInventoryList.Length + 1);
+            }
+            else
+            {
+                cardInventoryList = new string[1];
+            }
+            Debug.Log("Resized the array.");
             cardInventoryList[cardInventoryList.Length - 1] = cardName;
             GameSystemControl.playerObject.cardInventoryList = flattenStringArray(cardInventoryList);
         }

@@ -111,6 +111,7 @@ public class DialogueSystem : MonoBehaviour {
 
 		gameController = gc;
 		questCode = currentQuestCode;
+		eventTagBase = string.Empty;
 		// Plays the exit animation on the second portrait so that only the first one is on screen
 		// at the start.
 		nextNarrator.GetComponent<Animator>().Play ("narratorExit", -1, 0f);

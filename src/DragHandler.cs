@@ -34,11 +34,9 @@ public class DragHandler : MonoBehaviour ,
 		// begins there never moves the card.
 		if(!DeckController.DETAIL_LAYER_VISIBLE ){
 			Debug.Log("BEGIN DRAG");
-			// partOfArmy is only ever set here or cleared on removal, so a handler reused after
-			// leaving the army keeps false unless a later drag starts in a CardSlot.
-			if(this.gameObject.transform.parent.tag.Equals("CardSlot")){
-				partOfArmy = true;
-			}
+			// partOfArmy is set afresh from where each drag starts, so a card that has left the
+			// army drags as an inventory card.
+			partOfArmy = this.gameObject.transform.parent.tag.Equals("CardSlot");
 			itemBeingDragged = this.gameObject;
 			startPosition = transform.position;
 			startParent = transform.parent;
@@ -126,6 +124,7 @@ public class DragHandler : MonoBehaviour ,
 			itemBeingDragged = null;
 			checkMouseOver = false;
 			potentialExchangeSlot = null;
+			itemMoveOutFromArmy = false;
 		}
 	}
 

@@ -85,9 +85,10 @@ public class FtueDeckController : MonoBehaviour, CardExchangedWithinArmy, CardEx
 			
 		}
 
-		// A swap inside the team also ends step one, but without starting step two.
+		// A swap inside the team also ends step one, and starts step two as a card out does.
 		if(cardMovingOut){
 			cardMovingOut = false;
+			StartCoroutine(prepareSecondStep());
 		}
 	}
 

@@ -74,8 +74,8 @@ public class HomeScreenController : MonoBehaviour {
 
         
         // Both buttons are hidden below 5. The inner test (< 6) is always true inside this block,
-        // so the deck button is hidden too, and Find returns null for it once it is already
-        // inactive.
+        // so the deck button is hidden too; Find returns null for a button that is already
+        // inactive, which is left as it is.
         if(GameSystemControl.checkFTUEProceedings() < 5) {
             GameObject summonButton = GameObject.Find("ButtonSummon");
             if(summonButton != null) {
@@ -83,7 +83,9 @@ public class HomeScreenController : MonoBehaviour {
             }
             if(GameSystemControl.checkFTUEProceedings() < 6) {
                 summonButton = GameObject.Find("ButtonDeck");
-                summonButton.SetActive(false);
+                if(summonButton != null) {
+                    summonButton.SetActive(false);
+                }
             }
         }
 

@@ -66,7 +66,6 @@ public class IntroController : MonoBehaviour {
             // and the second goes to the lobby.
             if(activeNarration > 2) {/*enough of narration, moving to explaining card*/
                 if(cardExplainLayer.activeInHierarchy) {
-                    gameController.pushEvent("FTUE-cardExplained");
                     moveToLobby();
                 }
                 else {
@@ -87,8 +86,6 @@ public class IntroController : MonoBehaviour {
     }
     public void moveToLobby()
     {
-        // moveNext has already pushed this event when it calls here, so on that path it is sent
-        // twice.
         gameController.pushEvent("FTUE-cardExplained");
         Application.LoadLevel(1);
     }

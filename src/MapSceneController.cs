@@ -315,7 +315,7 @@ void Start()
 		isCitySelected = false;
 		questPanel(false);
 		activeChevrons.SetActive (true);
-        
+        showAllCityNames();
 
 	}
 
@@ -323,15 +323,14 @@ void Start()
     /// Back closes an open city panel first; only with no city selected does it leave the scene.
     /// </summary>
     public void back() {
-        sceneSource.PlayOneShot(soundClickBack, 1.0F);
         if (isCitySelected)
         {
             onCloseModal();
             gameController.clickEvent("-Back-Panel-Active");
-           showAllCityNames();
         }
         else
         {
+            sceneSource.PlayOneShot(soundClickBack, 1.0F);
             Application.LoadLevel(1);
             gameController.clickEvent("-Back-Scene");
         }

@@ -563,16 +563,17 @@ public class NewBattleController : MonoBehaviour {
                 string currentBatch;
                 for(int index = 0; index < 3; index ++){ //Player has always 3 panels
                     currentBatch = GameSystemControl.playerObject.getArmyByNum(index+1);
-                    // An empty army slot removes its panel from the scene. Later code reads
-                    // playerPanels[0], so at least one army slot must be filled.
+                    // An empty army slot hides its panel, so a deck change mid-battle can fill it
+                    // again. Later code reads playerPanels[0], so at least one army slot must be filled.
                     if(!currentBatch.Equals(string.Empty)){
                         PanelController pc = transform.Find("ArmyLayer/" + getPanelName(true, index+1)).GetComponent<PanelController>();
+                        pc.gameObject.SetActive(true);
                         playerPanels.Add(pc);
                         pc.init(currentBatch);
                     }else{
                         Transform t = transform.Find("ArmyLayer/" + getPanelName(true, index+1));
                         if(t != null){
-                            Destroy(t.gameObject);
+                            t.gameObject.SetActive(false);
                         }
                     }
                 }

@@ -307,13 +307,13 @@ public class PanelController : MonoBehaviour
 		
 		while( elapsedTime <  HP_REDUCTION_TIME)
 		{
-			
+			// Time is advanced first, so the last frame's t reaches 1 and hp lands on the target.
+			elapsedTime = elapsedTime + Time.deltaTime;
 			// Lerps from the already-reduced hp each frame, so the drop eases out rather than
 			// running linearly.
 			hp = Mathf.FloorToInt(Mathf.Lerp(hp,targetHp, elapsedTime/HP_REDUCTION_TIME));
 			hpValue.text = "HP: " + hp;
 			hpFiller.fillAmount = (float)hp/initialHp;
-			elapsedTime = elapsedTime + Time.deltaTime;
 			
 			yield return new WaitForEndOfFrame();
 		}

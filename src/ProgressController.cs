@@ -93,16 +93,6 @@ public class ProgressController : MonoBehaviour {
 				}
 			}
 		}
-		else if (size > 0 && size < MIN)
-		{
-			if (hasStart)
-			{
-				if (!progressBegin.activeSelf)
-				{
-					progressBegin.SetActive(false);
-				}
-			}
-		}
 		else if (size < MAX )
 		{
 			if (hasEnd) 
@@ -112,6 +102,18 @@ public class ProgressController : MonoBehaviour {
 					progressEnd.SetActive(false);
 				}
 			}			
+		}
+
+		// The start cap shows at any width above zero and hides on an empty bar.
+		if (size > 0)
+		{
+			if (hasStart)
+			{
+				if (!progressBegin.activeSelf)
+				{
+					progressBegin.SetActive(true);
+				}
+			}
 		}
 		else if (size < 1)
 		{

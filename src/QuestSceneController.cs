@@ -211,7 +211,7 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 			Debug.Log("Check on values@start of quest : ===> questProgression = " + questProgression + " QuestTap " + questTap);
 			// A walk lasts about one second in Update, moving the camera about this many units in
 			// z, so all taps together cover about 20.
-			eachWalkLength = 20 / activeArea.numOfTaps;
+			eachWalkLength = 20f / activeArea.numOfTaps;
 			speed = eachWalkLength;
 
 			GameObject.Find("CurrentQuestProgression/Name").GetComponent<Text>().text = activeArea.friendlyName; // Set the ticket's city name;

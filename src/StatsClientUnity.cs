@@ -70,10 +70,9 @@ public class StatsClientUnity:MonoBehaviour{
 		}
 		
 		if(USER_ID==string.Empty){
-            // Both operands are int, so they are added before string conversion: a timestamp of
-            // 1000 plus a roll of 42 gives "1042". Range's upper bound is exclusive, so the roll
-            // is 1 to 99.
-            USER_ID = getCurrentTimeStamp() + UnityEngine.Random.Range(1, 100) + string.Empty;		
+            // The roll is appended to the timestamp as text: a timestamp of 1000 and a roll of 42
+            // give "100042". Range's upper bound is exclusive, so the roll is 1 to 99.
+            USER_ID = getCurrentTimeStamp() + string.Empty + UnityEngine.Random.Range(1, 100);		
 		}else{
 			// A stored id means this device was seen before, so no install event is sent.
 			makeInstallCall = false;
@@ -103,7 +102,7 @@ public class StatsClientUnity:MonoBehaviour{
 		
 		if(isProduction && this.prodStatsServerURL.Equals(string.Empty)){
 			Debug.LogError("StatsClientUnity - Stats Server PROD address not set.");
-		}else if(this.devStatsServerURL.Equals(string.Empty)){
+		}else if(!isProduction && this.devStatsServerURL.Equals(string.Empty)){
 			Debug.LogError("StatsClientUnity - Stats Server DEV address not set.");
 		}
 		this.pid = pid;

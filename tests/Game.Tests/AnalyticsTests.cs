@@ -21,7 +21,10 @@ public class AnalyticsTests : GameTest
     [Fact]
     public void AnEventReachesTheServerWithInstallAndLoadOnce()
     {
+        int ts = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1, 8, 0, 0, DateTimeKind.Utc)).TotalSeconds;
         startGame();
+        Assert.Matches(@"^\d{11,12}$", StatsClientUnity.USER_ID);
+        Assert.InRange(int.Parse(StatsClientUnity.USER_ID.Substring(0, 10)), ts, ts + 2);
         find<GameController>("Camera").pushEvent("openedMap");
         StatsClientUnity.Instance.loadEvent();
         flush();

@@ -100,4 +100,37 @@ public class BattleTests : QuestTest
         Assert.False(on("CompletionQuestLayer"));
         noExceptions();
     }
+
+    [Fact]
+    public void ADeckChangeThatFillsAnEmptyArmyMidBattleAddsItsPanel()
+    {
+        player("c1area1", 5, 2);
+        PlayerPrefs.SetInt("PLAYER_XP", 140);
+        PlayerPrefs.SetString("PLAYER_CARD_INVENTORY", "crow1star1");
+        startQuest();
+        NewBattleController b = begin();
+        Transform panel = b.transform.Find("ArmyLayer/PanelBottomMiddle");
+        Assert.False(panel.gameObject.activeSelf);
+        b.openDeck();
+        DeckController deck = quest.deckController;
+        deck.switchEditingArmy(2);
+        step();
+        DeckTests.drag(deck.transform.Find("CardsCarousel").GetChild(0).Find("CardSlot1/SlotCard").GetChild(0).gameObject, deck.transform.Find("ArmyCards/Slot1"));
+        deck.close();
+        step();
+        Assert.Equal((true, "HP: 40", "160"), (panel.gameObject.activeSelf, panel.Find("HpPanel/Value").GetComponent<Text>().text, text("StatsLayer/BackgroundSumsPlayer/Hp")));
+        noExceptions();
+    }
+
+    [Fact]
+    public void AtALowFrameRateEachHitDrainsInFull()
+    {
+        player("c2area1", 5, 2);
+        startQuest();
+        NewBattleController b = begin();
+        b.startBattle();
+        stepUntil(() => on("CelebrationLayer"), 0.5f);
+        Assert.Equal(("HP: 180", "HP: 0"), (text("Boss/BossHp/Value"), text("PanelBottomLeft/HpPanel/Value")));
+        noExceptions();
+    }
 }

@@ -81,7 +81,7 @@ public class DeckTests : GameTest
     GameObject packCard(int i, int pack = 0) { return deck.transform.Find("CardsCarousel").GetChild(pack).Find("CardSlot" + i + "/SlotCard").GetChild(0).gameObject; }
     string totals() { return find<Text>("TotalArmyHp").text + " " + find<Text>("TotalArmyAttack").text + " " + find<Text>("TotalArmyManaCost").text; }
 
-    static void drag(GameObject card, Transform target)
+    internal static void drag(GameObject card, Transform target)
     {
         DragHandler h = card.GetComponent<DragHandler>();
         h.OnBeginDrag(new PointerEventData());
@@ -157,6 +157,30 @@ public class DeckTests : GameTest
         Assert.False(FtueDeckController.active);
         Assert.Equal("wolf2star1|tiger3star1|owl2star1", p.army1);
         Assert.Equal("panda4star1|fox2star1", p.cardInventoryList);
+        noExceptions();
+    }
+
+    [Fact]
+    public void ASwapInsideTheTeamDuringTheTutorialStillLeadsToTheAddStep()
+    {
+        start("panda4star1|tiger3star1|owl2star1|fox2star1", "wolf2star1");
+        deck.ftueOpener(ic);
+        drag(armyCard(1), slot(2));
+        step(6);
+        Assert.True(FtueDeckController.cardMovingIn);
+        drag(GameObject.Find("EmptySlotInventory").transform.GetChild(0).gameObject, slot(1));
+        Assert.NotNull(GameObject.Find("FtueLayerDeck/BackButton"));
+        noExceptions();
+    }
+
+    [Fact]
+    public void AFoundCardJoinsTheArmyWhileItHasRoomElseTheInventory()
+    {
+        PlayerPrefs.SetString("PLAYER_CARD_INVENTORY", "fox2star1");
+        start("panda4star1|tiger3star1|owl2star1", "fox2star1");
+        deck.NewCardFound("crow1star1");
+        deck.NewCardFound("wolf2star1");
+        Assert.Equal("panda4star1|tiger3star1|owl2star1|crow1star1 fox2star1|wolf2star1", p.army1 + " " + p.cardInventoryList);
         noExceptions();
     }
 

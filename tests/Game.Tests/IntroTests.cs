@@ -46,7 +46,7 @@ public class IntroTests : GameTest
         intro.moveNext();
         step();
         Assert.Equal(1, Application.loadedLevel);
-        Assert.Equal(new[] { "intro-dialogue1-loaded", "intro-okBtn-1", "intro-dialogue2-loaded", "intro-okBtn-2", "intro-dialogue3-loaded", "cardDetailsLoaded", "cardExplained", "cardExplained" },
+        Assert.Equal(new[] { "intro-dialogue1-loaded", "intro-okBtn-1", "intro-dialogue2-loaded", "intro-okBtn-2", "intro-dialogue3-loaded", "cardDetailsLoaded", "cardExplained" },
             EngineHost.log.Where(l => l.Contains("name : FTUE-")).Select(l => l.Split("FTUE-")[1]));
         noExceptions();
     }

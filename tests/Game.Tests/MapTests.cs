@@ -60,6 +60,9 @@ public class MapTests : GameTest
         float y = GameObject.Find("Chevrons").transform.position.y;
         step();
         Assert.NotEqual(y, GameObject.Find("Chevrons").transform.position.y);
+        float low = y, high = y;
+        for (int i = 0; i < 11; i++, step()) { y = GameObject.Find("Chevrons").transform.position.y; low = System.Math.Min(low, y); high = System.Math.Max(high, y); }
+        Assert.InRange(high - low, 1.5f, 2.2f);
 
         click("Cities/Kethra");
         Text locked = find<Text>("CityNames/Kethra/Locked");
@@ -84,6 +87,10 @@ public class MapTests : GameTest
         MapSceneController map = find<MapSceneController>("Camera");
         map.back();
         Assert.True(!GameObject.Find("BoardLayer") && GameObject.Find("Chevrons") && GameObject.Find("CityNames/Kethra"));
+        click("Cities/Anga");
+        Assert.Null(GameObject.Find("CityNames/Kethra"));
+        map.onCloseModal();
+        Assert.NotNull(GameObject.Find("CityNames/Kethra"));
         map.back();
         step();
         Assert.Equal(1, Application.loadedLevel);

@@ -78,8 +78,8 @@ public abstract class QuestTest : GameTest
             GameObject cam = mk(null, "Camera", typeof(Camera), typeof(GameController));
             cam.tag = "MainCamera"; cam.transform.position = new Vector3(0, 0, 11);
             GameObject q = mk(null, "Quest", typeof(AudioSource));
-            mk(q, "CurrentQuestProgression/Value", T); mk(q, "CurrentQuestProgression/ProgressFiller/FillerBlock"); mk(q, "CurrentQuestProgression/Name", T);
-            mk(q, "CurrentQuestProgression", typeof(ProgressController), typeof(QuestTicketController), A);
+            mk(q, "CurrentQuestProgression/Value", T); mk(q, "CurrentQuestProgression/ProgressFiller/FillerBlock"); mk(q, "CurrentQuestProgression/ProgressFiller/FillerStart"); mk(q, "CurrentQuestProgression/Name", T);
+            mk(q, "CurrentQuestProgression", typeof(ProgressController), typeof(QuestTicketController), A).GetComponent<ProgressController>().hasStart = true;
             foreach (string s in new[] { "DiscoverXp/", "DiscoverXpStamina/" }) { mk(q, s + "XpImage/ValueXp", T); mk(q, s + "goldImage/ValueGold", T); }
             mk(q, "DiscoverXpStamina/StaminaImage/ValueStamina", T);
             mk(q, "DiscoverMana/ManaImage/ValueMana", T);
@@ -119,6 +119,7 @@ public class QuestTests : QuestTest
     {
         player("c1area1", 0, 0);
         startQuest();
+        Assert.False(on("FillerStart"));
         quest.onClickQuest(false);
         Assert.Equal(28, p.getStamina());
         stepUntil(() => on("DiscoverXp"));
@@ -129,6 +130,7 @@ public class QuestTests : QuestTest
         Assert.Equal(805, p.getGold());
         Assert.Equal(3, p.getXp());
         Assert.Equal("33%", text("CurrentQuestProgression/Value"));
+        Assert.True(on("FillerStart"));
         Assert.False(on("NonFunctionUI"));
         Assert.Equal("Guide", text("NarratorName"));
         quest.narrationSystem.nextDialogue();
