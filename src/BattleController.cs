@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Generic;
 using Facebook.Unity;
 using System.Linq;
 using UnityEngine;
@@ -176,7 +175,7 @@ public class BattleController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Not called in the shown code. It would also clear both panel lists.
+	/// Nothing calls it. It would also clear both panel lists.
 	/// </summary>
 	void resetValuesDefault ()
 	{
@@ -338,7 +337,7 @@ public class BattleController : MonoBehaviour
 	{
 		Debug.Log ("IN UPDATE CHANGE HEALTH FUNCTION");
 
-		// activeCol is never set negative in the shown code, so the refresh branch always runs.
+		// activeCol is never set negative, so the refresh branch always runs.
 		if (battleInfo.activeCol < 0) {
 			battleInfo.activeCol = 0;
 		} else {
@@ -458,18 +457,18 @@ public class BattleController : MonoBehaviour
 		Debug.Log ("INIT BATTLE");
 		// assignTextures also fills soldierReferences and hides the dead overlays, so it has to
 		// run before any death is shown.
-		Texture tempT = Resources.Load ("soldiers/ei_big_" + assignTextures(battleInfo.panelsTeamA)) as Texture;
-		RawImage tempR = GameObject.Find ("CardPlayer").GetComponent<RawImage> ();
-		if (tempT != null) {
-			tempR.texture = tempT;
+		Texture leaderTexture = Resources.Load ("soldiers/ei_big_" + assignTextures(battleInfo.panelsTeamA)) as Texture;
+		RawImage leaderImage = GameObject.Find ("CardPlayer").GetComponent<RawImage> ();
+		if (leaderTexture != null) {
+			leaderImage.texture = leaderTexture;
 		} else {
 			Debug.Log (" Failed to load image for Leader card team A");
 		}
 
-		tempT = Resources.Load ("soldiers/ei_big_" + assignTextures(battleInfo.panelsTeamB)) as Texture;
-		tempR = GameObject.Find ("CardEnemy").GetComponent<RawImage> ();
-		if (tempT != null) {
-			tempR.texture = tempT;
+		leaderTexture = Resources.Load ("soldiers/ei_big_" + assignTextures(battleInfo.panelsTeamB)) as Texture;
+		leaderImage = GameObject.Find ("CardEnemy").GetComponent<RawImage> ();
+		if (leaderTexture != null) {
+			leaderImage.texture = leaderTexture;
 		} else {
 			Debug.Log (" Failed to load image for Leader card team B");
 		}
@@ -570,7 +569,7 @@ public class BattleController : MonoBehaviour
 			RectTransform healthBarCount = healthBar.transform.Find ("HealthCount").GetComponent<RectTransform> ();
 			// The bar width scales linearly to 1010 at full health. For example 30 of 120 HP gives
 			// 252.5, truncated to 252. An initHealthPoint of 0 divides by zero.
-			float width = (float)panel.healthPoint / (float)panel.initHealthPoint * 1010.0f;
+			float width = (float)panel.healthPoint / panel.initHealthPoint * 1010.0f;
 			healthBarCount.sizeDelta = new Vector2 ((int)width, 50f);
 			// The rect is read straight after sizeDelta is set, so the dead bar shows when the
 			// truncated width is 0.
