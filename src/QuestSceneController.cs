@@ -289,8 +289,7 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 		// can be retried.
 		if(activeBattlecontroller != null && activeBattlecontroller.battleRetreated){
 			pendingCalls.Clear();
-			EventDelegate callBack = resumeGame;
-			pendingCalls.Enqueue(new QuestEvent(){eventDelegate = callBack, delay = 0, param = "retreat"});
+			pendingCalls.Enqueue(new QuestEvent(){eventDelegate = resumeGame, delay = 0, param = "retreat"});
 			revivePendingCalls();
 		}
 		
@@ -299,29 +298,27 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 		if(pausePendingCall && !narrationSystem.activeNarration && activeBattlecontroller != null && activeBattlecontroller.isDone()){
 			if(activeBattlecontroller.isDefeat()){
 				pendingCalls.Clear();
-				EventDelegate callBack = resumeGame;
-				pendingCalls.Enqueue(new QuestEvent(){eventDelegate = callBack, delay = 0, param = "defeat"});
+				pendingCalls.Enqueue(new QuestEvent(){eventDelegate = resumeGame, delay = 0, param = "defeat"});
 				revivePendingCalls();
 			}
 			else{
 				// A won battle must not drop the steps still queued behind it. The queue is
 				// rebuilt so resumeGame runs first, restoring the quest UI and music, and the
 				// saved steps then follow in their old order.
-				Queue<QuestEvent> getPendingCalls = new Queue<QuestEvent>();
+				Queue<QuestEvent> savedCalls = new Queue<QuestEvent>();
 				if(pendingCalls.Count > 0){
-					foreach(QuestEvent qE in pendingCalls){
-						getPendingCalls.Enqueue(qE);
+					foreach(QuestEvent call in pendingCalls){
+						savedCalls.Enqueue(call);
 					}
 					pendingCalls.Clear();
 				}
-				EventDelegate callBack = resumeGame;
-				pendingCalls.Enqueue(new QuestEvent(){eventDelegate = callBack, delay = 0, param = ""});
+				pendingCalls.Enqueue(new QuestEvent(){eventDelegate = resumeGame, delay = 0, param = ""});
 
-				if(getPendingCalls.Count > 0){
-					foreach (QuestEvent qE in getPendingCalls){
-						pendingCalls.Enqueue(qE);
+				if(savedCalls.Count > 0){
+					foreach (QuestEvent call in savedCalls){
+						pendingCalls.Enqueue(call);
 					}
-					getPendingCalls.Clear();
+					savedCalls.Clear();
 				}
 				revivePendingCalls();
 			}
@@ -762,14 +759,11 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 				if (activeEvent.type.Equals ("tap")) {
 					Debug.Log("~~~  Adding a walk! ~~~~~~");
 					// This is a Tap event. It's just going to walk to the next step. Nothing so interesting. ... ... ... ... 
-					EventDelegate callBackWalk = walkQuest;
-					pendingCalls.Enqueue(new QuestEvent(){eventDelegate = callBackWalk, delay = 1, param = activeEvent.outcome});
+					pendingCalls.Enqueue(new QuestEvent(){eventDelegate = walkQuest, delay = 1, param = activeEvent.outcome});
 					
-					EventDelegate callBack = showOutcome;
-					pendingCalls.Enqueue(new QuestEvent(){eventDelegate = callBack, delay = 1, param = activeEvent.outcome});
+					pendingCalls.Enqueue(new QuestEvent(){eventDelegate = showOutcome, delay = 1, param = activeEvent.outcome});
 					
-					EventDelegate p_callBack = updateProfileProgressValues;
-					pendingCalls.Enqueue(new QuestEvent(){eventDelegate = p_callBack, delay = 0, param = activeEvent.outcome});
+					pendingCalls.Enqueue(new QuestEvent(){eventDelegate = updateProfileProgressValues, delay = 0, param = activeEvent.outcome});
 				}
 				else if (activeEvent.type.Equals ("auto")) {
 
@@ -777,40 +771,32 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 					string[] splitOutcome = activeEvent.outcome.Split(':');
 					if (splitOutcome[0].Equals("battle") || splitOutcome[0].Equals("bossbattle")) {
 						
-						EventDelegate callBackW = prepareToBattle;
 						// The param is questProgression after the increment, one past the battle's
 						// index. revertQuestProgression subtracts one, so the battle event runs
 						// again on retry. For example, a battle at index 4 sends "5" and reverts
 						// to 4.
-						pendingCalls.Enqueue(new QuestEvent(){eventDelegate = callBackW, delay = 2, param = questProgression + ""});
+						pendingCalls.Enqueue(new QuestEvent(){eventDelegate = prepareToBattle, delay = 2, param = questProgression + ""});
 
-						EventDelegate callBack = battleFound;
-						pendingCalls.Enqueue(new QuestEvent(){eventDelegate = callBack, delay = BATTLE_LENGTH, param = splitOutcome[1]});
+						pendingCalls.Enqueue(new QuestEvent(){eventDelegate = battleFound, delay = BATTLE_LENGTH, param = splitOutcome[1]});
 					}
 					else if(splitOutcome[0].Equals("did")){
 						Debug.Log(" ~~~~~~  New Narration coming up! ~~~~~~ with messages : " + splitOutcome[1]);
-						EventDelegate callBack = narrationTrigger;
-						pendingCalls.Enqueue(new QuestEvent(){eventDelegate = callBack, delay = 2, param = splitOutcome[1]});
+						pendingCalls.Enqueue(new QuestEvent(){eventDelegate = narrationTrigger, delay = 2, param = splitOutcome[1]});
 					}
 					else if (splitOutcome[0].Equals("card")) {
-                        EventDelegate callBack = cardDiscovery;
-                        pendingCalls.Enqueue(new QuestEvent() { eventDelegate = callBack, delay = 1, param = splitOutcome[1] });
-                        EventDelegate removeCard = exitFoundCard;
-                        pendingCalls.Enqueue(new QuestEvent() { eventDelegate = removeCard, delay = 1, param = splitOutcome[1] });
+                        pendingCalls.Enqueue(new QuestEvent() { eventDelegate = cardDiscovery, delay = 1, param = splitOutcome[1] });
+                        pendingCalls.Enqueue(new QuestEvent() { eventDelegate = exitFoundCard, delay = 1, param = splitOutcome[1] });
                         // The card is granted as soon as the event is consumed, before its drop
-                        // animation plays. It goes to the army when pushCardToArmy returns
-                        // false... no, when pushCardToArmy succeeds; when it returns false, the
-                        // card goes to the inventory instead.
+                        // animation plays. It goes to the army when pushCardToArmy succeeds; when
+                        // it returns false, the card goes to the inventory instead.
                         if (!GameSystemControl.playerObject.pushCardToArmy(splitOutcome[1])) {
                             GameSystemControl.playerObject.addCardToInventory(splitOutcome[1]);
                         }
                     }
 					else if (splitOutcome[0].Equals("mana")){
-						EventDelegate callBack = manaDiscovery;
-						pendingCalls.Enqueue(new QuestEvent(){eventDelegate = callBack, delay = 1, param = splitOutcome[1]});
+						pendingCalls.Enqueue(new QuestEvent(){eventDelegate = manaDiscovery, delay = 1, param = splitOutcome[1]});
 						
-						EventDelegate m_callBack = updateProfileProgressValues;
-						pendingCalls.Enqueue(new QuestEvent(){eventDelegate = m_callBack, delay = 0, param = activeEvent.outcome});
+						pendingCalls.Enqueue(new QuestEvent(){eventDelegate = updateProfileProgressValues, delay = 0, param = activeEvent.outcome});
 					}
                 }
 				if(questProgression < activeArea.events.Count)
@@ -844,8 +830,7 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 
 	public void pushEndEvent(){
 		Debug.Log("=====>>>>   EVENT PUSHED END =========== ");
-		EventDelegate callBackEnd = questComplete;
-		pendingCalls.Enqueue(new QuestEvent(){eventDelegate = callBackEnd, delay = 1, param = ""});
+		pendingCalls.Enqueue(new QuestEvent(){eventDelegate = questComplete, delay = 1, param = ""});
 	}
 
 	/// <summary>
@@ -908,7 +893,7 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 	}
 
 	bool liveCall = false;
-	QuestEvent tempObject;
+	QuestEvent currentCall;
 
 	/// <summary>
 	/// Runs queued steps one at a time. Each delegate is called, then the loop waits its delay in
@@ -922,9 +907,9 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 		//pendingCalls is declared private var.
 		while(pendingCalls.Count > 0 && !pausePendingCall){
 			Debug.Log("PENDING CALL COUNT:" + pendingCalls.Count);
-			tempObject = pendingCalls.Dequeue ();
-			tempObject.eventDelegate(tempObject.param);
-			yield return new WaitForSeconds (tempObject.delay);
+			currentCall = pendingCalls.Dequeue ();
+			currentCall.eventDelegate(currentCall.param);
+			yield return new WaitForSeconds (currentCall.delay);
 			resetGameObjects ();
 		}
 		if(pausePendingCall)
@@ -951,7 +936,7 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 			pct = 1;
 		}
 		else
-			pct = (float)questTap/(float)activeArea.numOfTaps;
+			pct = (float)questTap/activeArea.numOfTaps;
 
 		questProgressHandler.updateLength(pct);
 
@@ -969,7 +954,7 @@ public class QuestSceneController : MonoBehaviour , CardTappedNCollected {
 			pct = 100;
 		}
 		else{
-			pct = (float)questTap/(float)activeArea.numOfTaps;
+			pct = (float)questTap/activeArea.numOfTaps;
 			pct *= 100;
 		}
 		// Rounded down, so 1 of 3 taps gives 33.
