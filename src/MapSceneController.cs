@@ -266,7 +266,7 @@ void Start()
 
     private void cityLockedMessage(string name) {
         GameObject cities = GameObject.Find("CityNames");
-        cities.transform.Find(name).transform.Find("Locked").GetComponent<Text>().enabled = true;
+        cities.transform.Find(name).Find("Locked").GetComponent<Text>().enabled = true;
         lockerOn = true;
         // Resetting the timer gives each new tap on a locked city a full second of display.
         lockMessageState = 0;
@@ -422,13 +422,13 @@ void Start()
         city = GameSystemControl.getCity(cityName);
        
         //Temporary just to gather the height of the panel
-        GameObject tempTicketActike = Instantiate(TicketActive, TicketActive.transform.position, Quaternion.identity) as GameObject;
+        GameObject tempTicketActive = Instantiate(TicketActive, TicketActive.transform.position, Quaternion.identity) as GameObject;
        
-        tempTicketActike.transform.SetParent(scrollContent.transform, false);
+        tempTicketActive.transform.SetParent(scrollContent.transform, false);
       
-        heightOfTicket = tempTicketActike.transform.position.y;
+        heightOfTicket = tempTicketActive.transform.position.y;
        
-        Destroy(tempTicketActike.gameObject);
+        Destroy(tempTicketActive);
 
         int positionY = 0;
 
@@ -472,7 +472,6 @@ void Start()
                     
                     Debug.Log("New Ticket, POSY:" + positionY + "count is " + areaCount + " self " + nextTicketActive.transform.position.y);
 
-                    nextTicketActive.transform.position = new Vector3(nextTicketActive.transform.position.x, nextTicketActive.transform.position.y, nextTicketActive.transform.position.z);
                     // Tickets are spaced gapY apart in local Y and shifted down by positionY so
                     // the column is centred; with 3 tickets positionY is (2*236)/2 = 236, giving
                     // offsets -236, 0 and +236.
@@ -527,24 +526,23 @@ void Start()
                 else
                 {
                     Debug.Log("New Ticket, POSY:" + positionY + "count is " + areaCount);
-                    GameObject nextTicketActive = Instantiate(TicketDone, TicketDone.transform.position, Quaternion.identity) as GameObject;
-                    Debug.Log("NEW TICKET PROBLEM: "+ nextTicketActive);
-                    nextTicketActive.transform.SetParent(scrollContent.transform, false);
+                    GameObject nextTicketDone = Instantiate(TicketDone, TicketDone.transform.position, Quaternion.identity) as GameObject;
+                    Debug.Log("NEW TICKET PROBLEM: "+ nextTicketDone);
+                    nextTicketDone.transform.SetParent(scrollContent.transform, false);
 
-                    Debug.Log("New Ticket, POSY:" + positionY + "count is " + areaCount + " self " + nextTicketActive.transform.position.y);
+                    Debug.Log("New Ticket, POSY:" + positionY + "count is " + areaCount + " self " + nextTicketDone.transform.position.y);
 
-                    nextTicketActive.transform.position = new Vector3(nextTicketActive.transform.position.x, nextTicketActive.transform.position.y, nextTicketActive.transform.position.z);
-                    nextTicketActive.transform.localPosition = new Vector3(nextTicketActive.transform.localPosition.x, nextTicketActive.transform.localPosition.y - positionY + ((areaCount - 1) * gapY), nextTicketActive.transform.localPosition.z);
-
+                    nextTicketDone.transform.localPosition = new Vector3(nextTicketDone.transform.localPosition.x, nextTicketDone.transform.localPosition.y - positionY + ((areaCount - 1) * gapY), nextTicketDone.transform.localPosition.z);
 
 
-                    nextTicketActive.transform.Find("Name").GetComponent<Text>().text = area.friendlyName;
-                    nextTicketActive.name = "ticket-" + areaCode;
-                    Button go = nextTicketActive.GetComponent<Button>();
+
+                    nextTicketDone.transform.Find("Name").GetComponent<Text>().text = area.friendlyName;
+                    nextTicketDone.name = "ticket-" + areaCode;
+                    Button go = nextTicketDone.GetComponent<Button>();
                     string pickedAreaCode = areaCode;
                     int staminaPerTap = area.staminaConsumedPerTap;
                     Debug.Log("NEW TICKET PROBLEM");
-                    nextTicketActive.transform.Find("Use").GetComponent<Text>().text = "-" + staminaPerTap;
+                    nextTicketDone.transform.Find("Use").GetComponent<Text>().text = "-" + staminaPerTap;
 
                     go.onClick.AddListener(delegate { 
                         onTicketClick(pickedAreaCode, staminaPerTap, false); 
