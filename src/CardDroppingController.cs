@@ -57,7 +57,7 @@ public class CardDroppingController : MonoBehaviour {
 			Text manaValue = transform.Find("CardSpace/Cardv2/Mana/Value").GetComponent<Text>();
 			manaValue.text = cardInfo.mana + "";
 
-			Transform starsParent = transform.Find("CardSpace/Cardv2/Stars").transform;
+			Transform starsParent = transform.Find("CardSpace/Cardv2/Stars");
 			RawImage mainImage = transform.Find("CardSpace/Cardv2/CharacterTexture").GetComponent<RawImage>();
 
 			mainImage.texture = image;

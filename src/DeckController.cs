@@ -230,11 +230,11 @@ public class DeckController : MonoBehaviour, IEventSystemHandler, CardExchangedW
         Debug.Log(GameSystemControl.playerObject.getArmy(1));
         gameController.openedDeck();
 
-        // This is the same component. It is re-enabled so that Update, which drives the carousel
-        // and the drag hover checks, runs again.
-        if (!GetComponent<DeckController>().enabled)
+        // The component is re-enabled so that Update, which drives the carousel and the drag hover
+        // checks, runs again.
+        if (!enabled)
         {
-            GetComponent<DeckController>().enabled = true;
+            enabled = true;
         }
 
         refreshUI(true, true);
@@ -544,14 +544,14 @@ public class DeckController : MonoBehaviour, IEventSystemHandler, CardExchangedW
         {
 
             Debug.Log("Looking for ----------------- slot" + slotCounter);
-            slotTransform = activeArmy.transform.Find("Slot" + slotCounter).transform; //Find slot child using Slot transform in army
+            slotTransform = activeArmy.transform.Find("Slot" + slotCounter); //Find slot child using Slot transform in army
 
             Debug.Log("Originally child count: " + slotTransform.childCount);
             Debug.Log("We are under parent : " + slotTransform);
 
             // Destroy is deferred until the end of the frame, so the child counts logged here
             // still include the cards just destroyed.
-            foreach (Transform child in slotTransform.transform)
+            foreach (Transform child in slotTransform)
             {
                 Debug.Log("Current Child : " + child.gameObject);
                 if (child.tag.Equals("Card"))
@@ -571,7 +571,7 @@ public class DeckController : MonoBehaviour, IEventSystemHandler, CardExchangedW
         // with child 0 left in place. More than four army cards would have no Slot5 to find.
         for (; slotCounter <= 4; slotCounter++)
         {
-            slotTransform = activeArmy.transform.Find("Slot" + slotCounter).transform;
+            slotTransform = activeArmy.transform.Find("Slot" + slotCounter);
             Debug.Log("Removing something! has count of child as :" + slotTransform.childCount);
             if (slotTransform.childCount > 1)
             {
@@ -601,7 +601,7 @@ public class DeckController : MonoBehaviour, IEventSystemHandler, CardExchangedW
         CAR_MOVEMENT = Mathf.Abs(CAR_MOVEMENT);
         foreach (Card cardInfo in inventoryCards)
         {
-            slotTransform = currentCarouselPack.transform.Find("CardSlot" + packCounter + "/SlotCard").transform;
+            slotTransform = currentCarouselPack.transform.Find("CardSlot" + packCounter + "/SlotCard");
 
             GameObject newCard = createCardFromPrefab(cardInfo);
             newCard.transform.SetParent(slotTransform, false);
@@ -670,7 +670,7 @@ public class DeckController : MonoBehaviour, IEventSystemHandler, CardExchangedW
         newCardObject.transform.Find("Values/AttackValue").GetComponent<Text>().text = cardInfo.attack.ToString();
         newCardObject.transform.Find("Mana/Value").GetComponent<Text>().text = cardInfo.mana.ToString();
         newCardObject.transform.Find("Name").GetComponent<Text>().text = cardInfo.name;
-        Transform starsTransf = newCardObject.transform.Find("Stars").transform;
+        Transform starsTransf = newCardObject.transform.Find("Stars");
 
         // Stars are spaced 50 units apart by index. Three stars get offsets 100, 50 and 0.
         for (int i = cardInfo.stars; i > 0; i--)

@@ -36,7 +36,7 @@ public class DragHandler : MonoBehaviour ,
 			Debug.Log("BEGIN DRAG");
 			// partOfArmy is set afresh from where each drag starts, so a card that has left the
 			// army drags as an inventory card.
-			partOfArmy = this.gameObject.transform.parent.tag.Equals("CardSlot");
+			partOfArmy = this.transform.parent.tag.Equals("CardSlot");
 			itemBeingDragged = this.gameObject;
 			startPosition = transform.position;
 			startParent = transform.parent;

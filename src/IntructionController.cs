@@ -14,7 +14,7 @@ public class IntructionController : MonoBehaviour
     bool arjunLookingRight = true;
     GameObject arjun;
     /// <summary>
-    /// Lookup tables keyed by prefab name. Nothing in these files reads them.
+    /// Lookup tables keyed by prefab name. Nothing reads them.
     /// </summary>
     private static Dictionary<string, int> imageSize = new Dictionary<string, int>() {
         {"ResultXp", 400 },{"ButtonTropy",367 },{"SummonButton",338*9},
@@ -62,7 +62,7 @@ public class IntructionController : MonoBehaviour
         GameObject prefabReferrence = Instantiate(Resources.Load("Prefabs/" + prefabName), ctaPos, Quaternion.identity) as GameObject;
         // The false argument keeps the local values, so ctaPos ends up as the position relative to
         // this overlay.
-        prefabReferrence.transform.SetParent(this.gameObject.transform, false);
+        prefabReferrence.transform.SetParent(this.transform, false);
 
         this.transform.Find("SpeechBox").localPosition = speechBoxPos;
         this.transform.Find("SpeechBox").GetComponent<RectTransform>().sizeDelta = speechDim;
@@ -88,7 +88,7 @@ public class IntructionController : MonoBehaviour
         }
         // All the addListener methods use tempObject. Call them only after playInstruction, and
         // each call adds one more listener to the same button.
-        tempObject = prefabReferrence.gameObject;
+        tempObject = prefabReferrence;
     }
 
     public void hideArjun() {

@@ -268,9 +268,8 @@ public class NewBattleController : MonoBehaviour {
     #region DuringBattle methods
 
     public void openDeck(){
-        NewBattleController nb = this;
-        Debug.Log(nb);
-        deckController.openDuringBattle(nb);
+        Debug.Log(this);
+        deckController.openDuringBattle(this);
     }
 
     /// <summary>
@@ -357,7 +356,7 @@ public class NewBattleController : MonoBehaviour {
             cardAsRewardLayer.transform.Find("CardSpace/Cardv2/Values/HpValue").GetComponent<Text>().text = card.tiers[0].hp.ToString();
             cardAsRewardLayer.transform.Find("CardSpace/Cardv2/Values/AttackValue").GetComponent<Text>().text = card.tiers[0].atk.ToString();
             cardAsRewardLayer.transform.Find("CardSpace/Cardv2/Mana/Value").GetComponent<Text>().text = card.mana.ToString();	
-            Transform starsTransform = cardAsRewardLayer.transform.Find("CardSpace/Cardv2/Stars").transform;
+            Transform starsTransform = cardAsRewardLayer.transform.Find("CardSpace/Cardv2/Stars");
             cardAsRewardLayer.transform.Find("CardSpace/Cardv2/CharacterTexture").GetComponent<RawImage>().texture = mainTexture;	
             cardAsRewardLayer.transform.Find("CardSpace/Cardv2/Name").GetComponent<Text>().text = card.friendlyName;	
             // Stars are offset 60 units each, counted from the highest. For example, 3 stars sit
@@ -495,7 +494,7 @@ public class NewBattleController : MonoBehaviour {
                 }
                 if(attackerPanel.isAlive() && defenderPanel.isAlive()){
                     attackerPanel.hitWithValue(defenderPanel.attack()); 
-                    this.squeezePanels(battleActiveTeam == 1 ? true: false,this.battleActiveCol-1);
+                    this.squeezePanels(battleActiveTeam == 1,this.battleActiveCol-1);
                     changed = true;
                 }
             }
@@ -604,7 +603,7 @@ public class NewBattleController : MonoBehaviour {
         // 6, and enemy hp 200 against player attack 40 gives 5; 6 > 5, so the player wins. A tie
         // counts as defeat because the test is strict. A zero attack sum makes a float Infinity or
         // NaN, and any comparison with NaN is false, so it resolves as defeat.
-        battleVictory = (float)teamASumHp/(float)teamBSumAtk > (float)teamBSumHp/(float)teamASumAtk ? true : false;
+        battleVictory = (float)teamASumHp/teamBSumAtk > (float)teamBSumHp/teamASumAtk;
         if(battleVictory){
             battleResolveLayer.transform.Find("Defeat").gameObject.SetActive(false);
         }else{

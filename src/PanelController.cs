@@ -348,7 +348,7 @@ public class PanelController : MonoBehaviour
 		Texture charaTexture = enemyCard?Resources.Load("soldiers/ei_small_" + cardInfo.imageSrc) as Texture:Resources.Load("soldiers/ei_big_" + cardInfo.imageSrc) as Texture;
 		newCard.transform.Find("CharacterTexture").GetComponent<RawImage>().texture = charaTexture;
 		
-		Transform starsPanel = newCard.transform.Find("Stars").transform;
+		Transform starsPanel = newCard.transform.Find("Stars");
 		// Stars are placed 50 units apart from right to left, e.g. 3 stars at offsets 100, 50, 0.
 		for(int j = cardInfo.stars; j > 0; j--)
 		{

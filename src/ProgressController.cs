@@ -75,10 +75,6 @@ public class ProgressController : MonoBehaviour {
 		{
 			size = MIN;
 		}
-		else
-		{
-			size = Mathf.FloorToInt(size);
-		}
 
 		progressFiller.sizeDelta = new Vector2(size, HEIGHT);
 

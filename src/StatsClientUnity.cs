@@ -176,7 +176,7 @@ public class StatsClientUnity:MonoBehaviour{
 		String toReturn = string.Empty; 
 		int size = statsCountersQueue.Count;
 		for(int i=0;i<size;i++){
-			StatsCounter model = statsCountersQueue[i] as StatsCounter;
+			StatsCounter model = statsCountersQueue[i];
 			// Every record is prefixed with "|", so a non-empty result starts with "|" and the pid
 			// header can be joined without a separator, as in "pid,os|rec|rec".
 			toReturn = toReturn	+	"|" + model.serialize();
@@ -212,7 +212,7 @@ public class StatsClientUnity:MonoBehaviour{
 			yield break;
 		}
 		
-		System.Collections.Generic.Dictionary<string, string> headers = new System.Collections.Generic.Dictionary<string, string>();        
+		Dictionary<string, string> headers = new Dictionary<string, string>();        
 		
 		headers.Add ("Content-Type", "application/x-www-form-urlencoded");		
 		
@@ -275,7 +275,7 @@ public class StatsClientUnity:MonoBehaviour{
 	
 	void moveTempCounterToMain(){		
 		for(int i=0;i<tempCountersQueue.Count;i++){
-			StatsCounter item = tempCountersQueue[i] as StatsCounter;
+			StatsCounter item = tempCountersQueue[i];
 			statsCountersQueue.Add(item);
 		}
 
