@@ -63,10 +63,10 @@ public class BossController : MonoBehaviour {
 		leaderName = boss.friendlyName;
 
 		Debug.Log ("Texture for boss is :" + boss.imageSrc);
-		Texture text = (Texture)Resources.Load ("Characters/character_" + boss.imageSrc);
+		Texture texture = (Texture)Resources.Load ("Characters/character_" + boss.imageSrc);
 
-		if (text != null) {
-			transform.Find ("BossTexture").GetComponent<RawImage> ().texture = text;
+		if (texture != null) {
+			transform.Find ("BossTexture").GetComponent<RawImage> ().texture = texture;
 		} else
 			Debug.LogError ("Failed to load image for Boss.");
 
@@ -126,7 +126,7 @@ public class BossController : MonoBehaviour {
 				alive = false;
 			}
 			// Fill is the fraction of starting hp left, e.g. 50 of 200 gives 0.25.
-			hpFiller.fillAmount = (float)hp / (float)initialHp;
+			hpFiller.fillAmount = (float)hp / initialHp;
 
 			hpValue.text="HP: "+hp;
 

@@ -40,12 +40,12 @@ public class CameraController : MonoBehaviour
             if (Input.GetTouch(0).phase == TouchPhase.Moved)
             {
                 // Velocity is the drag reversed and scaled by 5, so the map follows the finger.
-                Vector3 temp = Input.GetTouch(0).deltaPosition * -1;
-                CameraVelocity = new Vector3(temp.x * 5, temp.y * 5, 0);
+                Vector3 drag = Input.GetTouch(0).deltaPosition * -1;
+                CameraVelocity = new Vector3(drag.x * 5, drag.y * 5, 0);
 
                 // Deceleration has magnitude speed and the opposite sign to the velocity. For
                 // example, a velocity of 20 with speed 10 stops after 2 seconds.
-                CameraDeacc = new Vector3(temp.x > 0 ? -speed : speed, temp.y > 0 ? -speed : speed, 0);
+                CameraDeacc = new Vector3(drag.x > 0 ? -speed : speed, drag.y > 0 ? -speed : speed, 0);
 
             }
         }
@@ -81,9 +81,9 @@ public class CameraController : MonoBehaviour
 
 
         // Velocity is in units per second, so it is scaled by frame time.
-        Vector3 temp1 = new Vector3(CameraVelocity.x * Time.deltaTime, CameraVelocity.y * Time.deltaTime, 0);
+        Vector3 movement = new Vector3(CameraVelocity.x * Time.deltaTime, CameraVelocity.y * Time.deltaTime, 0);
 
-        transform.Translate(temp1);
+        transform.Translate(movement);
 
         if (platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer)
         {
@@ -165,8 +165,8 @@ public class CameraController : MonoBehaviour
 
             // Every City-tagged object needs a Light component, or this throws. The light stays on
             // as a selection highlight.
-            Light temp = hit.collider.gameObject.GetComponent<Light>();
-            temp.enabled = true;
+            Light cityLight = hit.collider.gameObject.GetComponent<Light>();
+            cityLight.enabled = true;
 
             questPanel(true);
             setSelectedCityName(hit.collider.name);
@@ -184,8 +184,8 @@ public class CameraController : MonoBehaviour
 
                 foreach (GameObject city in cities)
                 {
-                    Light tempLight = city.GetComponent<Light>();
-                    tempLight.enabled = false;
+                    Light cityLight = city.GetComponent<Light>();
+                    cityLight.enabled = false;
                 }
 
                 questPanel(false);
@@ -231,7 +231,7 @@ public class CameraController : MonoBehaviour
     private void setSelectedCityName(string name)
     {
         // Writes into the first Text found under the side panel.
-        Text tempCity = sidePanel.GetComponentInChildren<Text>();
-        tempCity.text = name;
+        Text cityName = sidePanel.GetComponentInChildren<Text>();
+        cityName.text = name;
     }
 }

@@ -77,8 +77,8 @@ public class GameSystemControl : MonoBehaviour {
 
 		// intializing variables
 		instance = this;
-		TextAsset mytxtData=(TextAsset)Resources.Load("Data/systemData", typeof(TextAsset));
-		JSONNode testValues  = JSONNode.Parse (mytxtData.text);
+		TextAsset dataAsset=(TextAsset)Resources.Load("Data/systemData", typeof(TextAsset));
+		JSONNode gameData  = JSONNode.Parse (dataAsset.text);
 
 		allAreas = new Dictionary<string, Area> ();
 		allLevels = new Dictionary<int, Level> ();
@@ -93,7 +93,7 @@ public class GameSystemControl : MonoBehaviour {
 		gameConfig = new Config ();
 		// Game data must be loaded before PlayerData is built, because its constructor works out
 		// the level from allLevels.
-		populateVariable (testValues);
+		populateVariable (gameData);
 
 		// creating player object from the data in PlayerPref
 		playerObject = new PlayerData ();
@@ -170,14 +170,14 @@ public class GameSystemControl : MonoBehaviour {
 	public static void updateProfileProgress(){
 		// Fractions are taken in float so the bars are not truncated to 0 or 1 by integer
 		// division.
-		staminaHandler.updateLength ((float)playerObject.getStamina () / (float)playerObject.getStaminaLimit ());
-		manaHandler.updateLength ((float)playerObject.getMana() / (float)playerObject.getManaLimit());
+		staminaHandler.updateLength ((float)playerObject.getStamina () / playerObject.getStaminaLimit ());
+		manaHandler.updateLength ((float)playerObject.getMana() / playerObject.getManaLimit());
 
 		staminaHandler.updateText (playerObject.getStamina () + "/" + playerObject.getStaminaLimit ());
 		manaHandler.updateText (playerObject.getMana () + "/" + playerObject.getManaLimit ());
 
 		// getXp is the XP within the current level, so this fills from 0 to 1 across one level.
-		levelFiller.fillAmount = (float)playerObject.getXp() / (float)playerObject.getXpMax ();
+		levelFiller.fillAmount = (float)playerObject.getXp() / playerObject.getXpMax ();
 		levelState.text =  playerObject.getLevel()+"";
 
 		goldCountText.text = playerObject.getGold () + "";

@@ -77,14 +77,14 @@ public class HomeScreenController : MonoBehaviour {
         // so the deck button is hidden too; Find returns null for a button that is already
         // inactive, which is left as it is.
         if(GameSystemControl.checkFTUEProceedings() < 5) {
-            GameObject summonButton = GameObject.Find("ButtonSummon");
-            if(summonButton != null) {
-                summonButton.SetActive(false);
+            GameObject lockedButton = GameObject.Find("ButtonSummon");
+            if(lockedButton != null) {
+                lockedButton.SetActive(false);
             }
             if(GameSystemControl.checkFTUEProceedings() < 6) {
-                summonButton = GameObject.Find("ButtonDeck");
-                if(summonButton != null) {
-                    summonButton.SetActive(false);
+                lockedButton = GameObject.Find("ButtonDeck");
+                if(lockedButton != null) {
+                    lockedButton.SetActive(false);
                 }
             }
         }

@@ -77,14 +77,14 @@ public class LoadingSceneController : MonoBehaviour
                 Application.LoadLevel(4);
         }
         else if(!internetConnectionProblem){
-            int temp = LOADER_MIN_LENGTH + (int) Mathf.Round(speedOfLoading * stateTime);
-            if(temp > LOADER_MAX_LENGTH) {
-                temp = LOADER_MAX_LENGTH;
+            int width = LOADER_MIN_LENGTH + (int) Mathf.Round(speedOfLoading * stateTime);
+            if(width > LOADER_MAX_LENGTH) {
+                width = LOADER_MAX_LENGTH;
             }
-            else if(temp < LOADER_MIN_LENGTH) {
-                temp = LOADER_MIN_LENGTH;
+            else if(width < LOADER_MIN_LENGTH) {
+                width = LOADER_MIN_LENGTH;
             }
-            loadingProgress.sizeDelta = new Vector2(temp, 48);
+            loadingProgress.sizeDelta = new Vector2(width, 48);
         }
         stateTime += Time.deltaTime;
     }
