@@ -68,7 +68,6 @@ public class DialogueSystem : MonoBehaviour {
 	/// </summary>
 	private void initNarration() {
 		allDialogues = new List<Dialogue> ();
-		allDialogues.Clear ();
 
 		nextButton.SetActive (false);
 		endReached = false;

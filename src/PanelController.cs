@@ -302,8 +302,8 @@ public class PanelController : MonoBehaviour
 		
 		
 		hpFiller.fillAmount = (float)hp /initialHp;
-		// The bar holds for a second before draining, in step with the hit animation.
-		yield return new WaitForSeconds(1f);
+		// The bar holds for HP_REDUCTION_TIME before draining, in step with the hit animation.
+		yield return new WaitForSeconds(HP_REDUCTION_TIME);
 		
 		while( elapsedTime <  HP_REDUCTION_TIME)
 		{
